@@ -1,0 +1,30 @@
+using System;
+using Microsoft.Win32;
+
+namespace klconvert
+{
+	/// <summary>
+	/// Retrieves database information from the registry.
+	/// </summary>
+	public class klregistry
+	{
+		public klregistry()
+		{
+		}
+
+		public string getDbFile()
+		{
+			try
+			{
+				RegistryKey rk;
+				rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\DorvoRio\CurrentDB");
+				string val = rk.GetValue("path").ToString();
+				return val;
+			}
+			catch(Exception)
+			{
+				return String.Empty;
+			}
+		}
+	}
+}
