@@ -26,12 +26,12 @@ namespace klconvert
 			OldKlPath = OldKlPath.TrimEnd();
 
 			logger.writeMsg("Starting conversion with path: "+OldKlPath);
-			if(!OldKlPath.EndsWith("\\")) {
-				OldKlPath += "\\";
+			if(!OldKlPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) {
+				OldKlPath += System.IO.Path.DirectorySeparatorChar;
 			}
 
-			if(System.IO.File.Exists(OldKlPath + "project.txt")==false) {
-				logger.writeMsg("The main project export file DNE at: " + OldKlPath + "project.txt");
+			if(System.IO.File.Exists(OldKlPath + ProjectImport.ImportFile)==false) {
+				logger.writeMsg("The main project export file DNE at: " + OldKlPath + ProjectImport.ImportFile);
 				logger.close();
 				return 1;
 			}
