@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -25,6 +26,13 @@ namespace klconvert.Tests
 
 		public Conversion()
 		{
+			// The sample export's picture is drawn here rather than kept in git.
+			string picture = Path.Combine(export, "wing.jpg");
+			if(!File.Exists(picture)) {
+				using(Bitmap b = new Bitmap(1000, 500)) {
+					b.Save(picture, ImageFormat.Jpeg);
+				}
+			}
 			dir = newFolder();
 			db_file = Path.Combine(dir, "kitlog.db");
 			run(dir, "bash", Path.Combine(root, "stubs", "kitlogpro2.sh"), db_file);
@@ -161,12 +169,12 @@ namespace klconvert.Tests
 					"FROM work_logs w JOIN projects p ON w.plane_number_id = p.plane_number_id " +
 					"JOIN partners ON w.partner_id = partners.partner_id " +
 					"JOIN expense_categories c ON w.expense_category_id = c.expense_category_id"));
-			// tests/export/pictures/wing.jpg is 1000x500
+			// tests/export/wing.jpg is 1000x500
 			using(Image photo = Image.FromStream(new MemoryStream(c.blob("SELECT photo_1 FROM work_logs")))) {
 				Assert.Equal(new Size(700, 350), photo.Size);
-				Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, photo.RawFormat);
+				Assert.Equal(ImageFormat.Jpeg, photo.RawFormat);
 			}
-			Assert.Contains("WorkLogImport.storeImage: giving up on /pictures/lost.jpg", c.log);
+			Assert.Contains("WorkLogImport.storeImage: giving up on /lost.jpg", c.log);
 		}
 
 		[Fact]
