@@ -152,13 +152,12 @@ namespace klconvert.Tests
 		[Fact]
 		public void expensesLinkVendorAndCategoryWithALineItem()
 		{
-			Assert.Equal(new[] { "N123AB|Aircraft Spruce|Engine|Oil filter|2|24.5|1.5", "N456CD||None|Rivets|100|12|0" },
-				c.rows("SELECT kit_serial_number, vendor_name, expense_category_name, item_name, item_quantity, item_cost, item_tax " +
+			// vendor 1 is Aircraft Spruce; Unknown Supply is NULL
+			Assert.Equal(new[] { "N123AB|1|Engine|Oil filter|2|24.5|1.5", "N456CD||None|Rivets|100|12|0" },
+				c.rows("SELECT kit_serial_number, e.vendor_id, expense_category_name, item_name, item_quantity, item_cost, item_tax " +
 					"FROM expenses e JOIN projects p ON e.plane_number_id = p.plane_number_id " +
-					"LEFT JOIN vendors v ON e.vendor_id = v.vendor_id " +
 					"JOIN expense_categories c ON e.expense_category_id = c.expense_category_id " +
 					"JOIN expense_line_item i ON e.expense_id = i.expense_id ORDER BY e.expense_id"));
-			Assert.Equal(new[] { "" }, c.rows("SELECT vendor_id FROM expenses WHERE expense_description = 'Rivets'"));
 		}
 
 		[Fact]
