@@ -48,14 +48,14 @@ namespace klconvert.Tests
 		}
 
 		/// <summary>Runs klconvert.exe in dir, with the registry kept in dir/registry.</summary>
-		public static int convert(string dir, string export_folder)
+		public static int convert(string dir, string export_folder = null)
 		{
 			return run(dir, "mono", typeof(Converter).Assembly.Location, export_folder);
 		}
 
 		static int run(string dir, string file, string program, string arg)
 		{
-			ProcessStartInfo psi = new ProcessStartInfo(file, "\"" + program + "\" \"" + arg + "\"");
+			ProcessStartInfo psi = new ProcessStartInfo(file, "\"" + program + "\"" + (arg == null ? "" : " \"" + arg + "\""));
 			psi.WorkingDirectory = dir;
 			psi.UseShellExecute = false;
 			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
@@ -137,39 +137,40 @@ namespace klconvert.Tests
 		}
 
 		[Fact]
-		public void vendorsWithoutProjectAreSkippedWithTheirPhones()
+		public void vendorsWithoutProjectAreSkippedWithTheirPhonesAndItemsKeepAnEmptyPrice()
 		{
 			Assert.Equal(new[] { "Aircraft Spruce|N123AB" },
 				c.rows("SELECT vendor_name, kit_serial_number FROM vendors JOIN projects ON vendors.plane_number_id = projects.plane_number_id"));
 			Assert.Equal(new[] { "Aircraft Spruce|V|877-477-7823|12|Jim", "Aircraft Spruce|O|951-372-9555||Sue" },
 				c.rows("SELECT vendor_name, phone_description, phone_number, phone_extension, vendor_contact_name " +
 					"FROM vendor_phones JOIN vendors ON vendor_phones.vendor_id = vendors.vendor_id ORDER BY phone_number"));
-			Assert.Equal(new[] { "Aircraft Spruce|05-01500|AN3-5A bolt|0.35|pack of 10" },
+			Assert.Equal(new[] { "Aircraft Spruce|05-00000|AN960 washer|0|loose", "Aircraft Spruce|05-01500|AN3-5A bolt|0.35|pack of 10" },
 				c.rows("SELECT vendor_name, item_number, item_description, item_price, vendor_item_notes " +
-					"FROM vendor_items JOIN vendors ON vendor_items.vendor_id = vendors.vendor_id"));
+					"FROM vendor_items JOIN vendors ON vendor_items.vendor_id = vendors.vendor_id ORDER BY item_number"));
 		}
 
 		[Fact]
-		public void expensesLinkVendorAndCategoryWithALineItem()
+		public void expensesLinkVendorAndCategoryWithALineItemAndKeepAnEmptyDate()
 		{
 			// vendor 1 is Aircraft Spruce; Unknown Supply is NULL
-			Assert.Equal(new[] { "N123AB|1|Engine|Oil filter|2|24.5|1.5", "N456CD||None|Rivets|100|12|0" },
-				c.rows("SELECT kit_serial_number, e.vendor_id, expense_category_name, item_name, item_quantity, item_cost, item_tax " +
+			Assert.Equal(new[] { "N123AB|1|Engine|Gasket|1|3|0|1", "N123AB|1|Engine|Oil filter|2|24.5|1.5|0", "N456CD||None|Rivets|100|12|0|0" },
+				c.rows("SELECT kit_serial_number, e.vendor_id, expense_category_name, item_name, item_quantity, item_cost, item_tax, expense_date IS NULL " +
 					"FROM expenses e JOIN projects p ON e.plane_number_id = p.plane_number_id " +
 					"JOIN expense_categories c ON e.expense_category_id = c.expense_category_id " +
 					"JOIN expense_line_item i ON e.expense_id = i.expense_id ORDER BY e.expense_id"));
 		}
 
 		[Fact]
-		public void workLogsStoreTheirPictureResized()
+		public void workLogsStoreTheirPictureResizedAndKeepAnEmptyDateAndHours()
 		{
-			Assert.Equal(new[] { "N123AB|Bob Jones|Airframe|Right wing spar|Yes|1" },
-				c.rows("SELECT kit_serial_number, partner_name, expense_category_name, short_description, picture_status, photo_2 IS NULL " +
+			Assert.Equal(new[] { "N123AB|Alice Smith|Engine|Baffles||1|1|0", "N123AB|Bob Jones|Airframe|Right wing spar|Yes|0|1|3" },
+				c.rows("SELECT kit_serial_number, partner_name, expense_category_name, short_description, picture_status, " +
+					"date_of_work IS NULL, photo_2 IS NULL, number_of_hours " +
 					"FROM work_logs w JOIN projects p ON w.plane_number_id = p.plane_number_id " +
 					"JOIN partners ON w.partner_id = partners.partner_id " +
-					"JOIN expense_categories c ON w.expense_category_id = c.expense_category_id"));
+					"JOIN expense_categories c ON w.expense_category_id = c.expense_category_id ORDER BY work_log_id"));
 			// tests/export/wing.jpg is 1000x500
-			using(Image photo = Image.FromStream(new MemoryStream(c.blob("SELECT photo_1 FROM work_logs")))) {
+			using(Image photo = Image.FromStream(new MemoryStream(c.blob("SELECT photo_1 FROM work_logs WHERE picture_status = 'Yes'")))) {
 				Assert.Equal(new Size(700, 350), photo.Size);
 				Assert.Equal(ImageFormat.Jpeg, photo.RawFormat);
 			}
@@ -177,9 +178,12 @@ namespace klconvert.Tests
 		}
 
 		[Fact]
-		public void missingProjectFileOrDatabaseExitsOne()
+		public void noExportFolderMissingProjectFileOrDatabaseExitsOne()
 		{
 			string dir = Conversion.newFolder();
+			Assert.Equal(1, Conversion.convert(dir));
+			Assert.Contains("The main project export file DNE at: ", File.ReadAllText(Path.Combine(dir, "klconvert.log")));
+
 			Assert.Equal(1, Conversion.convert(dir, dir));
 			Assert.Contains("The main project export file DNE at: " + Path.Combine(dir, "Project.TXT"),
 				File.ReadAllText(Path.Combine(dir, "klconvert.log")));

@@ -73,9 +73,14 @@ namespace klconvert
 			con.add_param("@comments",OleDbType.LongVarWChar,row["comments"]);
 			con.add_param("@partner_id",OleDbType.Integer,partner_id);
 			con.add_param("@expense_category_id",OleDbType.Integer,expense_category_id);
-			DateTime d = Convert.ToDateTime(row["date_of_work"]);
-			con.add_param("@date_of_work",OleDbType.Date,d);
-			double num_hours = Convert.ToDouble(row["number_of_hours"]);
+			DateTime d;
+			if (DateTime.TryParse(row["date_of_work"], out d)) {
+				con.add_param("@date_of_work",OleDbType.Date,d);
+			}
+			else {
+				con.add_param("@date_of_work",OleDbType.Date,System.DBNull.Value);
+			}
+			double num_hours = ConverterUtilities.strToDouble(row["number_of_hours"]);
 			con.add_param("@number_of_hours",OleDbType.Double,num_hours);
 			con.add_param("@short_description",OleDbType.VarChar,50,row["brief_description"]);
 			con.add_param("@caption_1",OleDbType.VarChar,255,row["heading1"]);
@@ -143,6 +148,7 @@ namespace klconvert
 
 						byte[] buffer = new byte[fileInfo.Length];
 						myStream.Read(buffer,0,(int)fileInfo.Length);
+						myStream.Position = 0;
 						System.Drawing.Bitmap map = ImageTools.imageResize(ref myStream,700,525);
 						ms = new MemoryStream();
 						map.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);

@@ -10,7 +10,7 @@ namespace klconvert
 		public static kitlogpro.dbconnection dbcon;
 		public static klconvert.ProjectImport iProjects;
 		public static KitLogLogging.TraceLog logger;
-		public static string OldKlPath;
+		public static string OldKlPath = "";
 
 		[STAThread]
 		static int Main(string[] args)

@@ -100,8 +100,13 @@ namespace klconvert
 				" VALUES (?,?,?,?,?,?,?,?)";
 			
 			con.set_non_qry(qry);
-			DateTime dt = DateTime.Parse(row["expense_date"]);
-			con.add_param("@expense_date", OleDbType.DBTimeStamp, dt);
+			DateTime dt;
+			if(DateTime.TryParse(row["expense_date"], out dt)) {
+				con.add_param("@expense_date", OleDbType.DBTimeStamp, dt);
+			}
+			else {
+				con.add_param("@expense_date", OleDbType.DBTimeStamp, System.DBNull.Value);
+			}
 			if(vendor<=0) {
 				con.add_param("@vendor_id", OleDbType.Integer, System.DBNull.Value);
 			}

@@ -88,7 +88,7 @@ namespace klconvert
 			con.add_param("@vendor_item_notes", OleDbType.VarChar, 256, row["notes"]);
 			con.add_param("@item_number", OleDbType.VarChar, 50, row["itemnumber"]);
 			con.add_param("@item_description" , OleDbType.VarChar, 50, row["item"]);
-			double val = Convert.ToDouble(row["itemprice"]);
+			double val = ConverterUtilities.strToDouble(row["itemprice"]);
 			con.add_param("@item_price", OleDbType.Double, val);
 			int vendor_id = Convert.ToInt32(row["vendor_id"]);
 			con.add_param("@vendor_id", OleDbType.Integer, vendor_id);
