@@ -115,11 +115,9 @@ namespace klconvert
 
 
 
-			int vendorId;
 			try {
 				con.execute_non_qry();
-				vendorId = ConverterUtilities.getInsertId(ref con);
-				return vendorId;
+				return ConverterUtilities.getInsertId(ref con);
 			}
 			catch (System.Exception ee) {
                 logger.writeMsg("Exception thrown in VendorsImport.storeRow: " + ee.Message);

@@ -51,8 +51,7 @@ namespace kitlogpro
 				}
 			}
 
-			Bitmap b = new Bitmap(i, n_width, n_height);
-			return b;
+			return new Bitmap(i, n_width, n_height);
 		}
 	}
 }

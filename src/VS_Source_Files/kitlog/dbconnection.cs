@@ -103,8 +103,7 @@ namespace kitlogpro
 		{
 			try
 			{
-				OleDbDataReader r = cmd.ExecuteReader();
-				return r;
+				return cmd.ExecuteReader();
 			}
 			catch(Exception e)
 			{

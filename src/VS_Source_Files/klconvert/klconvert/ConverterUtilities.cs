@@ -64,12 +64,9 @@ namespace klconvert
 
 		public static double strToDouble(string str)
 		{
-			double tmp = 0.0;
-			
 			try
 			{
-				tmp = Convert.ToDouble(str);
-				return tmp;
+				return Convert.ToDouble(str);
 			}
 			catch(Exception)
 			{

@@ -18,8 +18,7 @@ namespace klconvert
 			{
 				RegistryKey rk;
 				rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\DorvoRio\CurrentDB");
-				string val = rk.GetValue("path").ToString();
-				return val;
+				return rk.GetValue("path").ToString();
 			}
 			catch(Exception)
 			{
